@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Ellevel.MTS.MobileApp.Forms
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class MyAccountPage : ContentPage
+	{
+		public MyAccountPage()
+		{
+			// Builds the XAML layout; name, ID and status bindings need a BindingContext.
+			InitializeComponent();
+		}
+	}
+}
