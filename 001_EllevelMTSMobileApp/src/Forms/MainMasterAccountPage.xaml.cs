@@ -10,7 +10,7 @@ namespace Ellevel.MTS.MobileApp.Forms
         {
             InitializeComponent();
             // The name marks the account screen as active in the side menu.
-            Master = new MenuPage(pagename: "AccountPage");
+            Master = new MenuPage(page: "AccountPage");
             Detail = new NavigationPage(new MyAccountPage());
         }
     }

@@ -1,6 +1,5 @@
 namespace Ellevel.MTS.MobileApp.Forms
 {
-    using Ellevel.MTS.MobileApp.Packages.Main;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
@@ -11,7 +10,7 @@ namespace Ellevel.MTS.MobileApp.Forms
         {
             InitializeComponent();
             // The name marks the main screen as active in the side menu.
-            Master = new MenuPage(pagename: "MainPage");
+            Master = new MenuPage(page: "MainPage");
             // NavigationPage lets the detail side push further pages.
             Detail = new NavigationPage(new MainPage(userId, vehicleId));
         }

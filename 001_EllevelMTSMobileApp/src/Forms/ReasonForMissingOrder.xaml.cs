@@ -1,4 +1,3 @@
-using Ellevel.MTS.MobileApp.Codes.BaseClasses;
 using Ellevel.MTS.MobileApp.Codes.Enums;
 using Ellevel.MTS.MobileApp.Codes.Models;
 using Ellevel.MTS.MobileApp.Codes.Services;

@@ -4,8 +4,6 @@ using System.Linq;
 using Ellevel.MTS.MobileApp.Codes.Models;
 using Ellevel.MTS.MobileApp.Codes.Services;
 using Microsoft.AppCenter.Analytics;
-using Rg.Plugins.Popup.Animations.Base;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,9 +1,6 @@
 using Ellevel.MTS.MobileApp.Codes.Models;
-using Ellevel.MTS.MobileApp.Codes.Models.Api;
 using Ellevel.MTS.MobileApp.Codes.Models.Enums;
 using Ellevel.MTS.MobileApp.Codes.Services;
-using Ellevel.MTS.MobileApp.Codes.Services.Api;
-using Ellevel.MTS.MobileApp.Forms.CustomRenderer;
 using Microsoft.AppCenter.Analytics;
 using Plugin.Geolocator.Abstractions;
 using System;
@@ -16,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ellevel.MTS.MobileApp.Forms
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WorkOrderDetailSecondPage : ContentPage
     {
         /// <summary>
@@ -24,7 +20,7 @@ namespace Ellevel.MTS.MobileApp.Forms
         /// visible; any failure is shown to the user and sent to analytics instead of propagating
         /// from this async void.
         /// </summary>
-        async void initPage()
+        async void initPage(long workOrderId)
         {
             try
             {

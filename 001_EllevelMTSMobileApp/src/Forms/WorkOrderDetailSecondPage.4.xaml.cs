@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ellevel.MTS.MobileApp.Forms
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WorkOrderDetailSecondPage : ContentPage
     {
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ellevel.MTS.MobileApp.Codes.Helpers;
-using Ellevel.MTS.MobileApp.Codes.Repositories;
 using Xamarin.Forms;
 
 namespace Ellevel.MTS.MobileApp.Codes.Models

@@ -1,5 +1,4 @@
 using Ellevel.MTS.MobileApp.Codes.Constants;
-using Ellevel.MTS.MobileApp.Codes.Extensions;
 using Ellevel.MTS.MobileApp.Codes.Helpers;
 using Ellevel.MTS.MobileApp.Codes.Interfaces;
 using Ellevel.MTS.MobileApp.Codes.Models;

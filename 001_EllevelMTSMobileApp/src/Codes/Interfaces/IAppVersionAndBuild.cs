@@ -1,0 +1,7 @@
+namespace Ellevel.MTS.MobileApp.Codes.Interfaces
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ellevel.MTS.MobileApp.Codes.Interfaces
+{
+    public interface ITimeOutsService
+    {
+    }
+}
