@@ -396,7 +396,7 @@ namespace Ellevel.MTS.MobileApp.Forms {
                                 hasError = true;
                                 break;
                             }
-                            double distance = distanceCalculator.DistanceBetweenPlaces(Convert.ToDouble(position.Latitude), Convert.ToDouble(position.Longitude), Convert.ToDouble(task.Latitude), Convert.ToDouble(task.Longitude));
+                            double distance = distanceCalculator.DistanceBetweenPlaces(Convert.ToDouble(position.Longitude), Convert.ToDouble(position.Latitude), Convert.ToDouble(task.Longitude), Convert.ToDouble(task.Latitude));
                             // DistanceBetweenPlaces returns kilometres here, since it is scaled by
                             // 1000 before being compared with the "003" radius, which is in
                             // metres. For example, 0.35 km becomes 350 m. With a radius of 200 the

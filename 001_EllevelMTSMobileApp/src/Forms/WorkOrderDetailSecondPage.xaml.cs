@@ -288,6 +288,10 @@ namespace Ellevel.MTS.MobileApp.Forms
                 _activeSortedTasks = sortedTasks;
             }
 
+            // Each new position is measured against the open stops until the order is completed.
+            CrossGeolocator.Current.PositionChanged += CrossGeolocator_Current_PositionChanged;
+            await CrossGeolocator.Current.StartListeningAsync(TimeSpan.FromSeconds(10), 10);
+
             try
             {
                 var currentLocation = await _geoLocationService.GetLocationFromDevice();
