@@ -1,6 +1,6 @@
-// Stand-in of the Android platform members the app calls: the application context, the secure
-// Android id and the package manager, which reads versionName/versionCode from the app's
-// AndroidManifest.xml copied beside the program.
+// Stand-in of the Android platform members the app calls: the context (application context,
+// system services, starting activities), the secure Android id and the package manager, which
+// reads versionName/versionCode from the app's AndroidManifest.xml copied beside the program.
 using System;
 using System.IO;
 using System.Xml.Linq;
@@ -11,9 +11,28 @@ namespace Android.Content
     {
     }
 
-    public class Context
+    public class Context : Java.Lang.Object
     {
+        public const string AlarmService = "alarm";
+
         public ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        public Context ApplicationContext => global::Android.App.Application.Context;
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            return name == AlarmService ? StandIn.Os.Alarms : null;
+        }
+
+        public void StartActivity(Type type)
+        {
+            StartActivity(new Intent(this, type));
+        }
+
+        public void StartActivity(Intent intent)
+        {
+            StandIn.Os.StartActivity(intent);
+        }
 
         public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
 

@@ -200,6 +200,12 @@ namespace Plugin.Permissions
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
             => Task.FromResult(StandIn.Phone.IsGranted(AndroidName(permission)) ? PermissionStatus.Granted : PermissionStatus.Denied);
 
+        /// <summary>Requests here are answered at once (StandIn.Phone), so no request waits for
+        /// the activity's result.</summary>
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
         {
             var granted = StandIn.Phone.RequestPermissions(permissions.Select(AndroidName).ToArray());

@@ -1,5 +1,6 @@
 // Stand-in of the popup library: popup pages kept on a stack above the app's pages, pushed and
-// popped through PopupNavigation; the phone shows the top one and sends it the back button.
+// popped through PopupNavigation; Init shows the stack on the phone's screen (StandIn.Screen),
+// which shows the top one, and SendBackPressed gives it the back button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +61,11 @@ namespace Rg.Plugins.Popup.Services
             return Task.CompletedTask;
         }
 
+        internal void Clear()
+        {
+            _stack.Clear();
+        }
+
         public Task PopAsync(bool animate = true)
         {
             if (_stack.Count == 0)
@@ -77,8 +83,19 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
+        static bool _shown;
+
+        /// <summary>A new start begins with no popup; the phone's screen shows the stack and is
+        /// told of each push and pop.</summary>
         public static void Init(Android.Content.Context context)
         {
+            PopupNavigation.Instance.Clear();
+            StandIn.Screen.Popups = () => PopupNavigation.Instance.PopupStack;
+            if (_shown)
+                return;
+            _shown = true;
+            PopupNavigation.Instance.Pushed += (sender, page) => StandIn.Screen.Changed();
+            PopupNavigation.Instance.Popped += (sender, page) => StandIn.Screen.Changed();
         }
 
         /// <summary>

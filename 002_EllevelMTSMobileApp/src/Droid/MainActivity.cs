@@ -10,7 +10,7 @@ using Ellevel.MTS.MobileApp.Android.Helpers;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.WindowsAzure.MobileServices;
+using Microsoft.AppCenter.Push;
 using Plugin.Media;
 using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;

@@ -5,11 +5,90 @@ namespace Ellevel.MTS.MobileApp.Droid {
 	
 	/// <summary>
 	///  Resource  Designer Class
+	///  Uygulamanız tarafından kullanılan tüm kaynakların bir dizinini içerir 
+	///
+	///  Bu sınıfın bir bölümünü Xamarin Designer tarafından üretilen kodla güncelleştirebilirsiniz.
+	///  Fake class definition for IntelliSense and non-Xamarin builds
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
+		
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		private Resource() {
+		}
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f080000
+			public const int ikona_aplikasie = 2131230720;
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7f0b0000
+			public const int Tabbar = 2131427328;
+			
+			// aapt resource value: 0x7f0b0001
+			public const int Toolbar = 2131427329;
+			
+			private Layout() {
+			}
+		}
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
+		
+		public partial class Styleable {
+			
+			private Styleable() {
+			}
+		}
+		
+		public partial class Xml {
+			
+			// aapt resource value: 0x7f130000
+			public const int file_paths = 2131820544;
+			
+			// aapt resource value: 0x7f130001
+			public const int image_share_filepaths = 2131820545;
+			
+			// aapt resource value: 0x7f130002
+			public const int standalone_badge = 2131820546;
+			
+			// aapt resource value: 0x7f130003
+			public const int standalone_badge_gravity_bottom_end = 2131820547;
+			
+			// aapt resource value: 0x7f130004
+			public const int standalone_badge_gravity_bottom_start = 2131820548;
+			
+			// aapt resource value: 0x7f130005
+			public const int standalone_badge_gravity_top_start = 2131820549;
+			
+			// aapt resource value: 0x7f130006
+			public const int standalone_badge_offset = 2131820550;
+			
+			// aapt resource value: 0x7f130007
+			public const int xamarin_essentials_fileprovider_file_paths = 2131820551;
+			
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Xml() {
+			}
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace Ellevel.MTS.MobileApp.Android.Helpers
         /// </summary>
         public void CloseApp()
         {
-            ((Activity)Forms.Context).FinishAffinity();
+            ((Activity)Xamarin.Forms.Forms.Context).FinishAffinity();
         }
     }
 }

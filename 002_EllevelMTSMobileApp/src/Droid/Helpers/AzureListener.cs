@@ -12,7 +12,7 @@ namespace Ellevel.MTS.MobileApp.Droid.Helpers
 
         public void OnPushNotificationReceived(Context context, INotificationMessage message)
         {
-            var ctx = Android.App.Application.Context;
+            var ctx = global::Android.App.Application.Context;
             var intent = new Intent(ctx, typeof(MainActivity));
             // ClearTop reuses an existing main screen and clears activities above it instead of
             // stacking another copy.
