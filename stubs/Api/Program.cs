@@ -105,7 +105,8 @@ public static class Backend
         {
             lock (db)
             {
-                var d = db.Drivers.FirstOrDefault(x => x.TCKN == Q(c, "tckn") && x.Password == Q(c, "password"));
+                // Only active drivers are found; a passive driver still holds an account for the token.
+                var d = db.Drivers.FirstOrDefault(x => x.Status == 1 && x.TCKN == Q(c, "tckn") && x.Password == Q(c, "password"));
                 if (d == null) return Fail("TC kimlik no veya şifre hatalı.");
                 if (Q(c, "deviceId") != "") d.DeviceId = Q(c, "deviceId");
                 var o = JObject.FromObject(d);
