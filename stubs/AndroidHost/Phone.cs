@@ -184,7 +184,9 @@ namespace AndroidHost
                     AnswerDialog(dialog, verb, rest);
                     return;
                 case "back":
-                    if (dialog != null)
+                    if (dialog is ActionSheetArguments dismissed)
+                        Screen.Answer(dismissed, null);   // Android cancels a sheet with no choice
+                    else if (dialog != null)
                         AnswerDialog(dialog, "cancel", "");
                     else
                         Os.Activities.LastOrDefault()?.OnBackPressed();
