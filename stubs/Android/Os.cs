@@ -33,6 +33,7 @@ namespace StandIn
             Alarms = new AlarmManager();
             Finished = false;
             global::Android.App.Application.Context = new global::Android.App.Application();
+            Plugin.Geolocator.CrossGeolocator.Reset();
         }
 
         /// <summary>The activity the launcher starts: the one marked MainLauncher = true.</summary>

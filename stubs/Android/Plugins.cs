@@ -43,8 +43,17 @@ namespace Plugin.Geolocator
     {
         public static IGeolocator Current { get; } = new Geolocator();
 
+        /// <summary>A new boot of the phone starts the app's process afresh: nothing listens.</summary>
+        internal static void Reset() => ((Geolocator)Current).Reset();
+
         class Geolocator : IGeolocator
         {
+            public void Reset()
+            {
+                IsListening = false;
+                PositionChanged = null;
+            }
+
             public Geolocator()
             {
                 StandIn.Phone.PositionChanged += () =>

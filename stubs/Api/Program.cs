@@ -162,7 +162,8 @@ public static class Backend
                 if (lat == null || lon == null) lat = lon = null;
                 var order = db.Route(w, lat, lon);
                 var o = db.Order(w, false);
-                o.Tasks = order.Select(t => db.Task(t, false)).ToList();
+                // The open stops in route order, then the order's other stops (the app filters them).
+                o.Tasks = order.Concat(db.TasksOf(id).Except(order)).Select(t => db.Task(t, false)).ToList();
                 return Ok(o);
             }
         });
