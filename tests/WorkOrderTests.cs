@@ -52,7 +52,7 @@ namespace Ellevel.MTS.Tests
             Assert.Equal(new[] { "101", "102", "103", "104" }, Regex.Matches(s.Screen, @"\d: İş Emri No: (\d+)").Select(m => m.Groups[1].Value));
             Assert.Equal(8, Settings.SystemParameters.Count);
             var completed = s.Run("tab 1");
-            Assert.Equal(new[] { "111", "110", "109", "108", "107" }, Regex.Matches(completed, @"\d: İş Emri No: (\d+)").Select(m => m.Groups[1].Value));
+            Assert.Equal(new[] { "97", "96", "95", "94", "93" }, Regex.Matches(completed, @"\d: İş Emri No: (\d+)").Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -65,13 +65,13 @@ namespace Ellevel.MTS.Tests
         [Theory]
         [InlineData(0, "refresh ListViewActiveWorkOrders", "| 26/05/2025 09:00 | Nokta | 1 | Devam Ediyor")]
         [InlineData(0, "tap refresh_icon.png", "| 26/05/2025 09:00 | Nokta | 1 | Devam Ediyor")]
-        [InlineData(1, "refresh ListViewCompletedWorkOrders", "4: İş Emri No: 106 | Toplama |")]
-        [InlineData(1, "tap refresh_icon.png", "4: İş Emri No: 106 | Toplama |")]
+        [InlineData(1, "refresh ListViewCompletedWorkOrders", "4: İş Emri No: 92 | Toplama |")]
+        [InlineData(1, "tap refresh_icon.png", "4: İş Emri No: 92 | Toplama |")]
         public void PullToRefreshAndToolbarReloadTheirTab(int tab, string command, string row)
         {
             using var s = Open();
             s.Run("tab " + tab);
-            lock (s.Db) Order(s.Db, 111).Status = 1;
+            lock (s.Db) Order(s.Db, 97).Status = 1;
             Assert.Contains(row, s.Run(command));
             Assert.DoesNotContain("refreshing", s.Screen);
         }
@@ -239,6 +239,7 @@ namespace Ellevel.MTS.Tests
             lock (s.Db) Assert.Equal((2m, DateTime.Today), (Order(s.Db, 101).Status, Order(s.Db, 101).ActualDeliveryDate.Value.Date));
             s.Run("gps 40.9876 29.0265");
             Assert.Equal(before + 1, LogCount(s));
+            Assert.Contains("0: İş Emri No: 101 |", s.Run("tab 1"));
         }
 
         [Fact]

@@ -198,6 +198,15 @@ namespace StandIn
                 };
                 if (page.Parent == null || page.Parent is Application)
                     page.DescendantAdded += (sender, e) => Enable(e.Element);
+                // As Android's navigation renderer does, a pop ends after the page's transition,
+                // a turn of the main loop later, so a push made meanwhile follows it.
+                if (page is NavigationPage navigation)
+                    navigation.PopRequested += (sender, e) =>
+                    {
+                        var done = new TaskCompletionSource<bool>();
+                        MainLoop.Instance.Post(_ => done.SetResult(true), null);
+                        e.Task = done.Task;
+                    };
             }
         }
 

@@ -126,14 +126,15 @@ namespace Ellevel.MTS.MobileApp.Forms
                 await PopupNavigation.Instance.PopAsync();
 
                 // With the parameter on, the calling page is refreshed in place; otherwise the
-                // work order detail page is pushed.
+                // work order detail page is pushed from the calling page, since the closed popup
+                // is on no navigation stack.
                 if (prm_SecerekUrunTeslim)
                 {
                     await _mainpage.LoadPage();
                 }
                 else
                 {
-                    await Navigation.PushAsync(new WorkOrderDetailSecondPage(_workOrderId));
+                    await _mainpage.Navigation.PushAsync(new WorkOrderDetailSecondPage(_workOrderId));
                 }
             }
             catch (Exception ex)
