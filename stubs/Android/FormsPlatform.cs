@@ -24,13 +24,10 @@ namespace Xamarin.Forms
         /// <summary>The activity given to Init.</summary>
         public static global::Android.Content.Context Context { get; private set; }
 
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             Context = activity;
             StandIn.Screen.Init();
-            IsInitialized = true;
         }
     }
 }
