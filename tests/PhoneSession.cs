@@ -56,6 +56,7 @@ namespace Ellevel.MTS.Tests
                 TCKN = driver.TCKN,
                 FirstName = driver.FirstName,
                 LastName = driver.LastName,
+                ApprovalStatus = driver.ApprovalStatus,
                 SelectedVehicle_Id = vehicleId,
                 ConnectedApi = BackendUrl
             });

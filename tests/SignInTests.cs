@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Ellevel.MTS.Tests
 {
-    /// <summary>The licence refusal, sign-in and plate selection.</summary>
+    /// <summary>The licence refusal, sign-in, plate selection and the side menu.</summary>
     public class SignInTests
     {
         /// <summary>The licence refuses, then the try goes on behind it: the service address and
@@ -94,6 +94,25 @@ namespace Ellevel.MTS.Tests
             Assert.Contains("ChooseLicencePlatePage", s.Start());
             Assert.Contains("LoginPage", s.Run("tap ButtonExit"));
             Assert.Equal("", Settings.LoggedUserProperty);
+        }
+    
+        [Fact]
+        public void SideMenuShowsTheAccountReturnsToWorkOrdersAndSignsOut()
+        {
+            using var s = new PhoneSession();
+            s.StartSignedIn(1, 1);
+            s.Run("menu");
+            var screen = s.Run("select ListViewMenu 1");
+            Assert.Contains("MyAccountPage", screen);
+            Assert.Contains("label: Ahmet Yılmaz", screen);
+            Assert.Contains("label: 11111111111", screen);
+            Assert.Contains("label: Onaylandı", screen);
+            s.Run("menu");
+            Assert.Contains("> MainPage", s.Run("select ListViewMenu 1"));
+            s.Run("menu");
+            Assert.Contains("LoginPage", s.Run("select ListViewMenu 2"));
+            Assert.Equal("", Settings.LoggedUserProperty);
+            Assert.Equal("", Settings.Token);
         }
     }
 }

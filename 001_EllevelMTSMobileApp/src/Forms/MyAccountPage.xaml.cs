@@ -8,8 +8,9 @@ namespace Ellevel.MTS.MobileApp.Forms
 	{
 		public MyAccountPage()
 		{
-			// Builds the XAML layout; name, ID and status bindings need a BindingContext.
+			// Builds the XAML layout; name, ID and status bind to the signed-in driver.
 			InitializeComponent();
+			BindingContext = App.LoggedInUser;
 		}
 	}
 }
