@@ -193,6 +193,17 @@ namespace Ellevel.MTS.Tests
         }
 
         [Fact]
+        public void UploadWithTheBackEndGoneShowsFailure()
+        {
+            using var s = new PhoneSession();
+            OpenUploadPage(s);
+            s.Run("photo " + Picture(s, 1600, 1200));
+            s.Run("tap ButtonTakePhotoDamageRecords");
+            s.StopBackend();
+            Assert.Contains("alert: \"BILGI\" \"Doküman yüklenemedi.\"", s.Run("choose Fotoğraf Çek"));
+        }
+
+        [Fact]
         public void UploadedWaybillMeetsTheDocumentRequirement()
         {
             using var s = new PhoneSession();

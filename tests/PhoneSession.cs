@@ -65,6 +65,9 @@ namespace Ellevel.MTS.Tests
 
         public string Run(string command) => Screen = Phone.Run(command);
 
+        /// <summary>The back end goes away: the app's requests find no service.</summary>
+        public void StopBackend() => _backend.StopAsync().GetAwaiter().GetResult();
+
         /// <summary>Runs an action on the app's main thread, then prints the screen.</summary>
         public string OnMain(Action action)
         {

@@ -58,6 +58,9 @@ namespace Ellevel.MTS.Tests
             var screen = s.Run("ok");
             Assert.Contains("entry EntryUsername: \"44444444444\"", screen);
             Assert.Contains("entry EntryPassword: \"\"", screen);
+            s.OnMain(() => RestApi.Url = PhoneSession.BackendUrl + "missing/");   // the token request gets no answer
+            Assert.Contains("\"Doğrulama Başarısız\"", SignIn(s, "11111111111", "1111"));
+            Assert.DoesNotContain("unhandled exception", s.Screen);
         }
 
         [Fact]
@@ -74,9 +77,11 @@ namespace Ellevel.MTS.Tests
         [Theory]
         [InlineData("11111111111", "1111", "ChooseLicencePlatePage")]
         [InlineData("33333333333", "3333", "\"Sistemde tanımlı aktif aracınız bulunmamaktadır.\"")]
+        [InlineData("22222222222", "2+2&2#", "> MainPage")]   // a password with URL characters
         public void SignInFollowsTheDriversVehicleCount(string tckn, string password, string expected)
         {
             using var s = new PhoneSession();
+            lock (s.Db) s.Db.Drivers.First(d => d.TCKN == tckn).Password = password;
             BehindLicence(s);
             Assert.Contains(expected, SignIn(s, tckn, password));
         }

@@ -50,6 +50,9 @@ namespace Ellevel.MTS.Tests
         public void ReachedLogsEachTaskTakenAndDisablesTheButton()
         {
             using var s = OpenStop("SIP-1006");
+            Assert.Contains("\"Konum bilgilerinize ulaşılamıyor.Lütfen tekrar deneyiniz!\"", s.Run("tap ButtonReachedTask"));   // no fix
+            Assert.Contains("button ButtonReachedTask: Noktaya Ulaştım\n", s.Run("ok"));
+            Assert.Empty(Logs(s, 2));
             s.Run("check CheckboxUpdateTaskThird");
             s.Run("gps 40.9877 29.0266");
             Assert.Contains("alert: \"Uyarı!\" \"Konumunuz güncellendi!\" [Tamam]", s.Run("tap ButtonReachedTask"));
@@ -58,6 +61,19 @@ namespace Ellevel.MTS.Tests
             Assert.All(Logs(s, 2), l => Assert.Equal(40.9877m, l.Latitude));
             Assert.Equal(1, Task(s, 1006).Status);
             Assert.Equal(1, Task(s, 1007).Status);
+        }
+
+        [Fact]
+        public void SelectiveReachedTakesOnlyTheTickedRows()
+        {
+            using var s = OpenStop("SIP-1006", db => Param(db, "004", 1));
+            s.Run("tap ButtonBarcodeRead");
+            s.Run("scan RF1007");
+            s.Run("tap ButtonSkuEditCancel");
+            s.Run(Near);
+            Assert.Contains("\"Konumunuz güncellendi!\"", s.Run("tap ButtonReachedTask"));
+            Assert.Equal(1007, Assert.Single(Logs(s, 2)).Task_Id);
+            Assert.Equal((0m, 1m), (Task(s, 1006).Status, Task(s, 1007).Status));
         }
 
         [Fact]
@@ -78,6 +94,8 @@ namespace Ellevel.MTS.Tests
             Assert.Equal(40.95m, Task(s, 1009).Latitude);
             Assert.Equal(29.1m, Task(s, 1009).Longitude);
             Assert.Contains("\"Müşterinin koordinatları mevcuttur.Güncellemek istediğinizden emin misiniz?\"", s.Run("tap Koordinat Güncelle"));
+            s.StopBackend();
+            Assert.Contains("\"Koordinat bilgisi güncellenemedi\"", s.Run("choose Evet"));
         }
 
         [Fact]
@@ -103,6 +121,19 @@ namespace Ellevel.MTS.Tests
                 Assert.All(t.TaskDetails, l => Assert.Equal(l.Sip_miktar, l.Teslim_miktar));
             }
             Assert.Equal(new long?[] { 1006, 1007 }, Logs(s, 1).Select(l => l.Task_Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void DeliveryMarksEachTasksOwnLinesWhenTheFirstHasNone()
+        {
+            using var s = OpenStop("SIP-1006", db => db.Tasks.First(t => t.Id == 1006).TaskDetails.Clear());
+            s.Run("check CheckboxUpdateTaskThird");
+            s.Run(Near);
+            s.Run("tap ButtonTaskDelivery");
+            s.Run("type EntryConsignee Ayşe Kara");
+            Assert.Contains("> WorkOrderDetailSecondPage", s.Run("tap ButtonComplete"));
+            var line = Assert.Single(Task(s, 1007).TaskDetails);
+            Assert.Equal((1, 6m), (line.Status, line.Teslim_miktar));
         }
 
         [Fact]
@@ -259,6 +290,7 @@ namespace Ellevel.MTS.Tests
         [Theory]
         [InlineData(0, "13", "\"Teslim miktarı sipariş miktarından fazla olamaz!\"", "> SkuDetailEditPage")]
         [InlineData(0, "10", "eksik teslim sebebi seçiniz!", "Müşteri eksik kabul etti] (Eksik ürün teslim nedeni seçiniz)")]
+        [InlineData(0, "", "eksik teslim sebebi seçiniz!", "Müşteri eksik kabul etti] (Eksik ürün teslim nedeni seçiniz)")]   // a cleared field reads as 0
         [InlineData(1, "10", "eksik teslim alma sebebi seçiniz!", "Fazla ürün verildi] (Eksik ürün toplama nedeni seçiniz)")]
         [InlineData(1, "13", "fazla teslim alma sebebi seçiniz!", "Fazla ürün verildi] (Fazla ürün toplama nedeni seçiniz)")]
         public void QuantityOffTheOrderAsksForAReasonByOperationType(byte operation, string quantity, string alert, string next)

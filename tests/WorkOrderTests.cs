@@ -74,18 +74,22 @@ namespace Ellevel.MTS.Tests
             lock (s.Db) Order(s.Db, 97).Status = 1;
             Assert.Contains(row, s.Run(command));
             Assert.DoesNotContain("refreshing", s.Screen);
+            if (tab == 0)
+                Assert.Contains("İş Emri No: 103 | Toplama | İade toplama | İstanbul | İstanbul | 02/06/2025 09:00 | Nokta | 2 | Duraklatıldı", s.Screen);
         }
 
         [Fact]
         public void SelectingAnOrderShowsItsDetailAndMakesItTheSelectedOne()
         {
-            using var s = Open();
+            using var s = Open(db => Task(db, 1004).SequenceNumber = 9);
             var screen = s.Run("select ListViewActiveWorkOrders 0");
             Assert.Contains("> WorkOrderDetailSecondPage \"İş Emri Detayları\"", screen);
             Assert.Contains("label: 101\nbutton: Rota\nbutton ButtonCancelWorkOrder: İptal\nlabel: Durum\nlabel LabelWorkOrderStatus: Açık\nlabel: Dağıtım\nlabel: Not\nlabel: Sabah dağıtımı\n"
                 + "label: T. Ağırlık\nlabel: 102.0\nlabel: T. Desi\nlabel: 122.4\nlabel: T. Paket\nlabel: 9\nbutton ButtonBeginWorkOrder: iş Emrine Başla\n", screen);
             Assert.Contains("0: Sip.No: SIP-1001 | Ref.No: RF1001 | Teslim Zamanı: 02/06/2025 10:00 | Teslim Firma: Yıldız Market | 2 paket", screen);
             Assert.Equal(101, App.LoggedInUser.SelectedWorkOrder_Id);
+            var shown = (WorkOrderModel)Top().BindingContext;   // the target is the last stop in sequence
+            Assert.Equal(("Şişli", "Şişli"), (shown.TargetFirmCity, shown.TargetAddress3));
         }
 
         [Theory]
@@ -120,20 +124,33 @@ namespace Ellevel.MTS.Tests
             Assert.Equal(new[] { 3, 3, 4, 4, 4 }, LogsAfter(s, before + 1).Select(l => (int)l.MovementType).OrderBy(t => t));
         }
 
-        [Theory]
-        [InlineData(0.0012, "3 3 4 4 4")]   // about 134 m north of stops 1001 and 1002
-        [InlineData(0.0014, "4 4 4 4 4")]   // about 156 m
-        public void EachNewPositionLogsThreeWithin150MetresOfAnOpenStopAndFourBeyond(double north, string types)
+        [Fact]
+        public void BeginWithoutAFixShowsTheStartedOrderAndLogsNothing()
         {
             using var s = Open();
+            s.Run("select ListViewActiveWorkOrders 0");
+            int before = LogCount(s);
+            var screen = s.Run("tap iş Emrine Başla");
+            Assert.Contains("label LabelWorkOrderStatus: Devam Ediyor", screen);
+            Assert.DoesNotContain("busy", screen);
+            Assert.Equal(before, LogCount(s));
+        }
+
+        [Theory]
+        [InlineData(40.9876, 0.0012, "3 3 4 4 4")]   // about 134 m north of stops 1001 and 1002
+        [InlineData(40.9876, 0.0014, "4 4 4 4 4")]   // about 156 m
+        [InlineData(40.903, 0, "3 3 4 4 4")]         // at the stops, where the cosine rounds above 1
+        public void EachNewPositionLogsThreeWithin150MetresOfAnOpenStopAndFourBeyond(double stops, double north, string types)
+        {
+            using var s = Open(db => { Task(db, 1001).Latitude = Task(db, 1002).Latitude = (decimal)stops; });
             s.Run("gps 41.032 28.677");
             s.Run("select ListViewActiveWorkOrders 0");
             s.Run("tap iş Emrine Başla");
             int before = LogCount(s);
-            s.Run(FormattableString.Invariant($"gps {40.9876 + north} 29.0265"));
+            s.Run(FormattableString.Invariant($"gps {stops + north} 29.0265"));
             var logs = LogsAfter(s, before);
             Assert.Equal(types, string.Join(" ", logs.Select(l => (int)l.MovementType).OrderBy(t => t)));
-            Assert.All(logs, l => Assert.Equal((40.9876m + (decimal)north, 101L), (l.Latitude, l.WorkOrder_Id)));
+            Assert.All(logs, l => Assert.Equal(((decimal)stops + (decimal)north, 101L), (l.Latitude, l.WorkOrder_Id)));
         }
 
         [Theory]
@@ -216,7 +233,7 @@ namespace Ellevel.MTS.Tests
             Assert.Contains("list ListViewActiveWorkOrders: 3 rows", screen);
             Assert.DoesNotContain("İş Emri No: 101", screen);
             var log = Assert.Single(LogsAfter(s, before));
-            Assert.Equal((7m, 101L), (log.MovementType, log.WorkOrder_Id));
+            Assert.Equal((7m, 101L, 1), (log.MovementType, log.WorkOrder_Id, log.StopDeliveryReasonId));
             lock (s.Db) Assert.Equal(4, Order(s.Db, 101).Status);
         }
 

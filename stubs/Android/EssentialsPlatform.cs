@@ -8,7 +8,10 @@ namespace Xamarin.Essentials
     {
         public static void Init(Activity activity, Bundle bundle)
         {
+            CurrentActivity = activity;
         }
+
+        public static Activity CurrentActivity { get; private set; }
 
         public static Android.Content.Context AppContext => Application.Context;
     }

@@ -16,6 +16,10 @@ namespace Android.Gms.Common.Apis
         {
         }
 
+        public void Disconnect()
+        {
+        }
+
         public class Builder : Java.Lang.Object
         {
             public Builder(Context context)

@@ -98,9 +98,8 @@ namespace Ellevel.MTS.MobileApp.Forms
                     else
                         task.LateDeliveryReason_Id = 0;
 
-                    // Only the first task's detail count is checked. When it has no details, no
-                    // task's detail lines are updated, even if other tasks have some.
-                    if (_taskModel.TaskDetails.Count > 0)
+                    // Each task's own detail lines are marked delivered.
+                    if (task.TaskDetails.Count > 0)
                     {
                         foreach (var item in task.TaskDetails)
                         {

@@ -132,10 +132,10 @@ namespace Ellevel.MTS.MobileApp.Forms
             Settings.Token = tokenBasic.Access_Token;
 
             JwtTokenModel jwt = await GetToken(user.TCKN, user.Password);
-            // A null jwt passes this check, and the next line then dereferences it.
-            if (jwt != null && !string.IsNullOrEmpty(jwt.error))
+            // No answer at all stops sign-in as a failed check does.
+            if (jwt is null || !string.IsNullOrEmpty(jwt.error))
             {
-                await DisplayAlert("Uyarı", jwt.error_description, "Kapat");
+                await DisplayAlert("Uyarı", jwt?.error_description ?? "Doğrulama Başarısız", "Kapat");
                 return;
             }
             Settings.JwtToken = jwt.access_token;

@@ -194,8 +194,7 @@ namespace Ellevel.MTS.MobileApp.Forms
         }
 
         /// <summary>
-        /// Toolbar refresh labels statuses differently from pull-to-refresh: status 3 shows as open
-        /// here rather than paused.
+        /// Toolbar refresh labels statuses as pull-to-refresh does, paused (3) included.
         /// </summary>
         async void ActiveWorkOrdersToolbarItem_Activated(object sender, EventArgs e)
         {
@@ -204,13 +203,15 @@ namespace Ellevel.MTS.MobileApp.Forms
             foreach (var item in activeWorkOrders)
             {
                 item.TargetFirmState = item.TargetFirmState;
-                // Default label, overwritten below for status 1 only.
+                // Default label, overwritten below for status 1 and 3.
                 item.WorkOrderStatus = item.Status == 2 ? "Kapalı" : "Açık";
                 item.WorkOrderStatusColor = item.Status == 1 ? "Orange" : "#b71c1c";
                 item.WorkOrderTypeColor = item.OperationType == 0 ? "#b71c1c" : "#1c89b7";
                 item.Label_OperationType = item.OperationType == 0 ? "Dağıtım" : "Toplama";
                 if (item.Status == 1)
                     item.WorkOrderStatus = "Devam Ediyor";
+                else if (item.Status == 3)
+                    item.WorkOrderStatus = "Duraklatıldı";
                 item.TaskCount = item.GroupedTaskCount;
             }
 

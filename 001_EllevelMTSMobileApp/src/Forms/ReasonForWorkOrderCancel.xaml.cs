@@ -71,6 +71,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                     vehicleTransactionLogModel.Vehicle_Id = workOrder.Vehicle_Id;
                     vehicleTransactionLogModel.User_Id = App.LoggedInUser.Id;
                     vehicleTransactionLogModel.WorkOrder_Id = _workOrderId;
+                    vehicleTransactionLogModel.StopDeliveryReasonId = Convert.ToInt32((PickerCancelReason.SelectedItem as WorkOrderCancelReasonModel).Id);
 
                     await _vehicleTransactionLogService.Create(vehicleTransactionLogModel);
                 }

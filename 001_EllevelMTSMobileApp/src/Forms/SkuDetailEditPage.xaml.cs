@@ -102,9 +102,9 @@ namespace Ellevel.MTS.MobileApp.Forms
 
         private async void ButtonSkuEditDelivery_Clicked(object sender, EventArgs e)
         {
-            // Convert.ToDecimal reads the text with the device's current culture. Null text reads
-            // as 0, which falls into the shortfall branch whenever the order amount is above zero.
-            var realQuantity = Convert.ToDecimal(EntryMiktar.Text);
+            // The text is read with the device's current culture. Empty or unreadable text reads as
+            // 0, which falls into the shortfall branch whenever the order amount is above zero.
+            decimal.TryParse(EntryMiktar.Text, out var realQuantity);
 
             // OperationType 0 is a delivery and 1 is a collection, matching the button labels set
             // in OnAppearing.
@@ -160,7 +160,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                         // surplus reason on this line is reset to 0.
                         currentTask.MissingDetail_ReasonId = 0;
 
-                        currentTask.Teslim_miktar = Convert.ToDecimal(EntryMiktar.Text);
+                        currentTask.Teslim_miktar = realQuantity;
                         // RelatedTasks is cleared on the model that goes to Update, while the line
                         // edits stay in it.
                         _taskModel.RelatedTasks  = null; 
@@ -233,7 +233,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                     {
                         currentTask.MissingDetail_ReasonId = 0;
 
-                        currentTask.Teslim_miktar = Convert.ToDecimal(EntryMiktar.Text);
+                        currentTask.Teslim_miktar = realQuantity;
                         _taskModel.RelatedTasks = null;
                         await _services.Update(_workOrderId, _taskId, _taskModel);
                         await Navigation.PopAsync();

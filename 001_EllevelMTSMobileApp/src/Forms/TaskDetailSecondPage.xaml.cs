@@ -271,6 +271,7 @@ namespace Ellevel.MTS.MobileApp.Forms {
                 BindingContext = _taskModel;
                 ApplyBindings();
             } catch (Exception) {
+                await DisplayAlert("Uyarı!", "Hata oluştu.Lütfen tekrar deneyiniz!", "Tamam");
             }
         }
         
@@ -415,8 +416,9 @@ namespace Ellevel.MTS.MobileApp.Forms {
                 }
                 await Navigation.PushAsync(new DeliveryInformationSecondPage(tasks, _workOrderId));
             } catch (Exception ex) {
-                // Failures are reported to App Center Analytics with the page and method names
-                // instead of being shown to the user.
+                // Failures are shown to the user and reported to App Center Analytics with the
+                // page and method names.
+                await DisplayAlert("Uyarı!", "Konum bilgilerinize ulaşılamıyor.Lütfen tekrar deneyiniz!", "Tamam");
                 Dictionary<string, string> properties = new Dictionary<string, string>() {
                     { "Page", "TaskDetailSecondPage" },
                     { "Method", "ButtonTaskDelivery_Clicked" },
@@ -505,13 +507,9 @@ namespace Ellevel.MTS.MobileApp.Forms {
                         taskIds.AddRange(_taskModel.RelatedTasks.Where(rt => rt.Status != 2).Select(x => x.Id).ToList());
                     }
                 } else {
-                    // In selective mode only ticked, undelivered related tasks are taken from this
-                    // branch.
-                    taskIds.AddRange(_taskModel.RelatedTasks.Where(x => x.allChecked && !x.isDelivered).Select(x => x.Id).ToList());
-                }
-                taskIds.Add(_taskModel.Id);
-                if (CheckboxUpdateTaskThird.IsChecked) {
-                    taskIds.AddRange(_taskModel.RelatedTasks.Where(rt => rt.Status == 0).Select(rt => rt.Id));
+                    // In selective mode only ticked, undelivered rows, the main task's included, are
+                    // taken.
+                    taskIds.AddRange(_relatedTasks.Where(x => x.allChecked && !x.isDelivered).Select(x => x.Id).ToList());
                 }
                 // The tasks are re-fetched by id so the status update is applied to current server
                 // data rather than the rows bound to the list.
@@ -536,10 +534,16 @@ namespace Ellevel.MTS.MobileApp.Forms {
                 ActivityIndicatorReachedTask.IsVisible = false;
                 AbsoluteLayoutActivityIndicatorr.IsVisible = false;
                 StackLayoutTaskDetail.IsVisible = true;
-                await DisplayAlert("Uyarı!", "Konumunuz güncellendi!", "Tamam");
-                // The button is disabled after a successful run, matching the rule in OnAppearing
-                // that status 1 or 2 disables it.
-                ButtonReachedTask.IsEnabled = false;
+                // Without a position nothing is written, so the button stays enabled for a retry.
+                // With no row taken nothing is written or said, as with the other buttons.
+                if (position == null) {
+                    await DisplayAlert("Uyarı!", "Konum bilgilerinize ulaşılamıyor.Lütfen tekrar deneyiniz!", "Tamam");
+                } else if (tasks.Count > 0) {
+                    await DisplayAlert("Uyarı!", "Konumunuz güncellendi!", "Tamam");
+                    // The button is disabled after a successful run, matching the rule in
+                    // OnAppearing that status 1 or 2 disables it.
+                    ButtonReachedTask.IsEnabled = false;
+                }
             } catch (Exception ex) {
                 await DisplayAlert("Uyarı!", "Konum bilgilerinize ulaşılamıyor.Lütfen tekrar deneyiniz!", "Tamam");
                 ActivityIndicatorReachedTask.IsVisible = false;

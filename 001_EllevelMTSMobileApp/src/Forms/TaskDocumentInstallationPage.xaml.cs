@@ -152,7 +152,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                 return;
             }
 
-            var filePickPhoto = await CrossMedia.Current.PickPhotoAsync();
+            using var filePickPhoto = await CrossMedia.Current.PickPhotoAsync();
 
             if (filePickPhoto == null) return;
 
@@ -176,8 +176,6 @@ namespace Ellevel.MTS.MobileApp.Forms
 
                 var service = new DocumentsService();
                 item = await service.Create(_taskModel.Id, new DocumentModel { Base64StringImage = Convert.ToBase64String(image), Type = documentModel.Type, Name = fileName, DocNumber = irsaliyeNo });
-
-                filePickPhoto.Dispose();
             }
 
             await FinalizeUpload(item, taskIds);
@@ -211,7 +209,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                 CompressionQuality = 25
             };
 
-            var fileTakePhoto = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
+            using var fileTakePhoto = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
 
             if (fileTakePhoto == null) return;
 
@@ -224,7 +222,7 @@ namespace Ellevel.MTS.MobileApp.Forms
             DocumentModel item;
             using (var memoryStream = new MemoryStream())
             {
-                Stream stream = fileTakePhoto.GetStream();
+                using Stream stream = fileTakePhoto.GetStream();
                 if (stream == null)
                 {
                     await DisplayAlert("UYARI", "Fotoğraf verisi okunamadı.", "Tamam");

@@ -28,7 +28,7 @@ namespace Ellevel.MTS.MobileApp.Forms
                 // Targets come from the stop with the highest SequenceNumber; with no stops
                 // FirstOrDefault returns null and this line throws into the catch.
                 workOrder.TargetFirmState = workOrder.Tasks.OrderByDescending(t => t.SequenceNumber).FirstOrDefault().State;
-                workOrder.TargetAddress3 = workOrder.Tasks.FirstOrDefault().TargetAddress3;
+                workOrder.TargetAddress3 = workOrder.Tasks.OrderByDescending(t => t.SequenceNumber).FirstOrDefault().TargetAddress3;
                 workOrder.TargetFirmCity = workOrder.Tasks.OrderByDescending(t => t.SequenceNumber).FirstOrDefault().City;
                 // Overwritten by the status chain below; this value is kept only for a status
                 // outside the four known ones.

@@ -295,14 +295,12 @@ namespace Ellevel.MTS.MobileApp.Forms
             try
             {
                 var currentLocation = await _geoLocationService.GetLocationFromDevice();
+                // The busy indicator is hidden once the lookup ends; with no fix no log is written.
+                ActivityIndicatorBeginWorkOrder.IsVisible = false;
+                AbsoluteLayoutActivityIndicatorr.IsVisible = false;
+                StackLayoutWorkOrderDetail.IsVisible = true;
                 if (currentLocation != null)
                 {
-                    // The busy indicator is hidden only when a fix is returned; with no fix it
-                    // stays visible.
-                    ActivityIndicatorBeginWorkOrder.IsVisible = false;
-                    AbsoluteLayoutActivityIndicatorr.IsVisible = false;
-                    StackLayoutWorkOrderDetail.IsVisible = true;
-
                     var _transaction = new VehicleTransactionLogModel();
                     _transaction.MovementType = Convert.ToDecimal(0);
                     _transaction.Longitude = currentLocation.Longitude;
@@ -321,6 +319,8 @@ namespace Ellevel.MTS.MobileApp.Forms
             {
                 await DisplayAlert("Uyarı!", "Hata Oluştu.Tekrar deneyiniz!", "Tamam");
 
+                ActivityIndicatorBeginWorkOrder.IsVisible = false;
+                AbsoluteLayoutActivityIndicatorr.IsVisible = false;
                 StackLayoutWorkOrderDetail.IsVisible = true;
 
                 var eventLog = new Dictionary<string, string>{
@@ -358,8 +358,9 @@ namespace Ellevel.MTS.MobileApp.Forms
                 double long2 = (Convert.ToDouble(task.Longitude) / (180 / Math.PI));
                 // Great-circle distance by the spherical law of cosines with an Earth radius of
                 // 6378137 m. Example: two points 0.001 degrees of latitude apart give about
-                // 0.0000175 rad times the radius, roughly 111 m, which is inside the 150 m band.
-                double distance = (Math.Acos((Math.Sin(lat1) * Math.Sin(lat2)) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1)) * radius);
+                // 0.0000175 rad times the radius, roughly 111 m, which is inside the 150 m band. The
+                // cosine is capped at 1, as rounding can push it above 1 at the stop itself.
+                double distance = (Math.Acos(Math.Min(1, (Math.Sin(lat1) * Math.Sin(lat2)) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(long2 - long1))) * radius);
 
                 // Every position update writes one log per open stop: type 3 when the vehicle is
                 // within 150 m of that stop, type 4 otherwise. Three open stops mean three log

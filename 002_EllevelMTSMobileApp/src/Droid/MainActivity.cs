@@ -110,8 +110,6 @@ namespace Ellevel.MTS.MobileApp.Droid
             Plugin.Permissions.PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-
             // Only codes 1001–1003 are handled here; OnStart requests with codes 0, 1 and 2, which
             // fall through this switch.
             switch (requestCode)
@@ -188,9 +186,10 @@ namespace Ellevel.MTS.MobileApp.Droid
             {
                 // MyPopupPage kapatılmış olsaydı burada yapmak istediğiniz şey bu !!!!!!                
             }
-            else
+            else if (PopupNavigation.Instance.PopupStack.Count > 0)
             {
-                // Pops the top popup page when SendBackPressed returns false.
+                // SendBackPressed returns false only with no popup open, after the normal back has
+                // run; a popup is popped here only if one is open by then.
                 PopupNavigation.Instance.PopAsync();
             }
         }

@@ -16,8 +16,9 @@ namespace Ellevel.MTS.MobileApp.Codes.Helpers
             double R = 6371;
 
             double x = Math.Sin(Radians(lat1)) * Math.Sin(Radians(lat2)) + Math.Cos(Radians(lat1)) * Math.Cos(Radians(lat2)) * Math.Cos(Radians(lon1)- Radians(lon2));
-            // Rounding can push x slightly above 1 for identical points, making Acos return NaN.
-            double y = Math.Acos(x);
+            // Rounding can push x slightly above 1 for identical points; it is capped at 1 so Acos
+            // gives 0 there instead of NaN.
+            double y = Math.Acos(Math.Min(1, x));
             var retval = R * y;
             return retval;
         }

@@ -111,7 +111,7 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
         public async Task<DriverModel> Find(string tckn, string password, string deviceId)
         {
             Item = new DriverModel();
-            var uri = string.Format(RestApi.Driver.SearchItemUrl, tckn, password, deviceId);
+            var uri = string.Format(RestApi.Driver.SearchItemUrl, Uri.EscapeDataString(tckn), Uri.EscapeDataString(password), Uri.EscapeDataString(deviceId ?? ""));
             try
             {
                 HttpResponseMessage response = await _client.GetAsync(uri);

@@ -46,6 +46,7 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
             }
             catch (Exception ex)
             {
+                Item = null;
                 _logService.AddLogAsync("EntCoordinatesService Create", ex.Message, true);
             }
             return Item;
@@ -67,6 +68,7 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
             }
             catch (Exception ex)
             {
+                Item = null;
                 _logService.AddLogAsync("EntCoordinatesService Create", ex.Message, true);
             }
             return Item;

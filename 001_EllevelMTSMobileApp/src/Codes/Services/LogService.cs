@@ -22,7 +22,7 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
         }
         public async void AddLogAsync(string operation, string message, bool isError, string documentNo = null)
         {
-            var uri = string.Format(RestApi.LogManager.AddLogUrl, operation, message, isError, documentNo);
+            var uri = string.Format(RestApi.LogManager.AddLogUrl, Uri.EscapeDataString(operation), Uri.EscapeDataString(message), isError, Uri.EscapeDataString(documentNo ?? ""));
 
             try
             {

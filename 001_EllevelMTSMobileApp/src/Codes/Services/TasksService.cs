@@ -128,9 +128,8 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
                     url += string.Format("&taskIds={0}", taskIds[i]);
                 }
             }
-            // With an empty id list there is no "?" before this, so the URL ends up as
-            // "...&workorderId=0".
-            url += "&workorderId=0";
+            // With an empty id list this starts the query.
+            url += (taskIds.Count == 0 ? "?" : "&") + "workorderId=0";
             try
             {
                 HttpResponseMessage response = await client.GetAsync(url);

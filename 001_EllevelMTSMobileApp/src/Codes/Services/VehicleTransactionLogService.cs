@@ -61,6 +61,8 @@ namespace Ellevel.MTS.MobileApp.Codes.Services
                     else
                         throw (new Exception(_resultModel.message));
                 }
+                else
+                    throw new Exception($"{response.StatusCode} : {response.ReasonPhrase}");
             }
             catch (Exception ex)
             {

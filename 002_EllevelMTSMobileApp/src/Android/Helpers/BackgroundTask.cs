@@ -88,11 +88,12 @@ namespace Ellevel.MTS.MobileApp.Android.Helpers
 
                         var result = await global::Android.Gms.Location.LocationServices.SettingsApi
                           .CheckLocationSettingsAsync(apiclient, builder.Build());
+                        apiclient.Disconnect();
                         if (result.Status.StatusCode == global::Android.Gms.Location.LocationSettingsStatusCodes.ResolutionRequired)
                         {
-                            // The app context is cast to Activity, which throws unless it is one;
-                            // the catch then ends the run.
-                            result.Status.StartResolutionForResult((Activity)activity, 0);
+                            // The dialog needs the activity on screen; with none the call throws
+                            // and the catch ends the run.
+                            result.Status.StartResolutionForResult(Xamarin.Essentials.Platform.CurrentActivity, 0);
                         }
                     }
                     catch (Exception)

@@ -86,8 +86,7 @@ namespace Ellevel.MobileApp.Netstandard.Codes.Services
         {
             AddAuthorizationHeaderIfMissing();
 
-            // On an exception the caller gets this blank model, but on a failed HTTP status it
-            // gets null.
+            // A failed HTTP status or an exception gives the caller null.
             Item = new Ellevel.MTS.MobileApp.Codes.Models.DocumentModel();
             var method = System.String.Format(RestApi.Document.PostItemUrl, taskId);
             var stringContent = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(model),
@@ -102,6 +101,7 @@ namespace Ellevel.MobileApp.Netstandard.Codes.Services
             }
             catch (System.Exception)
             {
+                Item = null;
             }
             return Item;
         }
